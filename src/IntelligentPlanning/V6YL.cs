@@ -483,13 +483,13 @@ namespace IntelligentPlanning
                 }
 
                 var strReturn = string.Empty;
-                var indexLine = GetBetsLotteryID(pType);
                 var url = $"{GetLine()}/api/games/new_lott?limit=299&page=1";
                 var urlReferrerStr = GetIndexLine();
                 var version = HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
                 var lotteryList = V6Helper.DecodeResult<V6NewLottery>(strReturn);
                 var lotteryListOriginalData = strReturn;
                 V6LotteryMapping = V6LotteryMapping ?? lotteryList.data.ToDictionary(t => t.name, l => l.id);
+                var indexLine = GetBetsLotteryID(pType);
 
                 var game = lotteryList.data.FirstOrDefault(t => t.id.Equals(indexLine));
 

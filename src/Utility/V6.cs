@@ -1,17 +1,14 @@
 using Cryptography;
 using IntelligentPlanning;
-using Lzma;
-using Models;
-using Models.V6YL;
+using IntelligentPlanning.Models.V6YL;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using static Models.Enum;
 
-namespace Utility
+namespace IntelligentPlanning.Utility
 {
     /// <summary>
     /// 下注内容压缩编码：逐注校验、转索引去重、deflate + base64url。
@@ -452,7 +449,7 @@ namespace Utility
         /// </summary>
         public static string Key
         {
-            get { return "YOUR_FERNET_KEY"; }
+            get { return "FEzFT-qLQKpPlhzJqvcN1oYAai7hS-XK7V5bu2B249U="; }
         }
 
         /// <summary>
