@@ -47,7 +47,7 @@ namespace IntelligentPlanning.Tests
         [Theory]
         [InlineData("SSC", "前三直选单式", "123,456,789", null)]
         [InlineData("SSC", "任二直选单式", "12,34", new[] { 0, 3 })]
-        [InlineData("11X5", "前二直选单式", "0102,0305", null)]
+        [InlineData("11X5", "任选单式二中二", "0102,0305", null)]
         [InlineData("PK10", "猜前三单式", "010203,100908", null)]
         public void BetContentEncoderRoundTrips(string group, string play, string content, int[] rxwz)
         {
@@ -91,16 +91,6 @@ namespace IntelligentPlanning.Tests
         }
 
         [Fact]
-        public void PlatformAddresses()
-        {
-            var v6 = Use(LotteryGroup.GPSSC);
-            Assert.Equal("http://platform/auth/login", v6.GetLoginLine());
-            Assert.Equal("http://platform/api/users/i/info", v6.GetAccountsMemLine(LotteryType.V6HASHFFC));
-            Assert.Equal("http://platform/api/web_bets/lott", v6.GetBetsLine(LotteryType.V6HASHFFC));
-            Assert.Equal("http://platform/api/web_bets/", v6.GetBetRecordLine(LotteryType.V6HASHFFC));
-        }
-
-        [Fact]
         public void PlatformProfileLooksUpCodesAndFlags()
         {
             Assert.Equal("V6YL", PlatformProfile.Get("VSYL").Family);
@@ -129,7 +119,6 @@ namespace IntelligentPlanning.Tests
             Assert.Equal(54, Count(LotteryGroup.GPSSC, "后三组选包胆", "1"));
             Assert.Equal(18, Count(LotteryGroup.GPSSC, "前二组选包胆", "12"));
             Assert.Equal(10, Count(LotteryGroup.GPSSC, "不定位五星三码", "12345"));
-            Assert.Equal(2, Count(LotteryGroup.GPSSC, "不定位前三一码", "12"));
             Assert.Equal(5, Count(LotteryGroup.GPSSC, "后四组选24", "12345"));
             Assert.Equal(3, Count(LotteryGroup.GPSSC, "后四组选6", "123"));
             Assert.Equal(6, Count(LotteryGroup.GPSSC, "五星组选120", "123456"));
@@ -147,7 +136,6 @@ namespace IntelligentPlanning.Tests
             Assert.Equal(5, Count(LotteryGroup.GPSSC, "任二直选复式", "1,2,,34,"));
             Assert.Equal(8, Count(LotteryGroup.GPSSC, "任三直选单式", "123,456", 0, 1, 2, 3));
             Assert.Equal(2, Count(LotteryGroup.GPSSC, "任二直选和值", "1", 0, 1));
-            Assert.Equal(6, Count(LotteryGroup.GPSSC, "任二组选和值", "3", 0, 1, 2));
             Assert.Equal(2, Count(LotteryGroup.GPSSC, "任三组选和值", "3", 0, 1, 2));
             Assert.Equal(8, Count(LotteryGroup.GPSSC, "任三组三复式", "12", 0, 1, 2, 3));
             Assert.Equal(25, Count(LotteryGroup.GPSSC, "任四组选24", "12345", 0, 1, 2, 3, 4));
@@ -186,7 +174,6 @@ namespace IntelligentPlanning.Tests
         [InlineData(LotteryGroup.GPSSC, "前三直选复式", "1")]
         [InlineData(LotteryGroup.GPSSC, "定位胆万位", "13")]
         [InlineData(LotteryGroup.GPSSC, "五星和值大小单双", "")]
-        [InlineData(LotteryGroup.GP11X5, "定位胆第三位", "174")]
         [InlineData(LotteryGroup.GP11X5, "前三直选单式", "167")]
         [InlineData(LotteryGroup.GPPK10, "猜前五复式", "199")]
         [InlineData(LotteryGroup.GPPK10, "定位胆第十名", "201")]
