@@ -21,13 +21,15 @@ namespace IntelligentPlanning
                 return 1;
             }
             var type = (ConfigurationStatus.LotteryType)Enum.Parse(typeof(ConfigurationStatus.LotteryType), get("type", "V6HASHFFC"));
-            Class11.configurationStatus_0 = new ConfigurationStatus();
-            Class11.configurationStatus_0.Lottery = new ConfigurationStatus.LotteryData
+            Class11.configurationStatus_0 = new ConfigurationStatus
             {
-                Name = get("lottery", ""),
-                Type = type,
-                Group = (ConfigurationStatus.LotteryGroup)Enum.Parse(typeof(ConfigurationStatus.LotteryGroup), get("group", "GPSSC")),
-                OpenInterval = double.Parse(get("interval", "1"))
+                Lottery =
+                {
+                    Name = get("lottery", ""),
+                    Type = type,
+                    Group = (ConfigurationStatus.LotteryGroup)Enum.Parse(typeof(ConfigurationStatus.LotteryGroup), get("group", "GPSSC")),
+                    OpenInterval = double.Parse(get("interval", "1"))
+                }
             };
             AppStatus.BalanceType = get("currency", "0");
             var account = new ConfigurationStatus.SCAccountData { PTID = get("user", ""), PTPW = get("password", "") };
@@ -57,9 +59,9 @@ namespace IntelligentPlanning
             var currency = platform.GetBalanceTypeDic()[AppStatus.BalanceType];
             platform.GetAccountsMem(type, account);
             Console.WriteLine($"余额: {account.BankBalance} {currency}");
-            if (get("play", "") == "") return 0;
-
             var play = get("play", "");
+            if (play == "") return 0;
+
             Console.WriteLine($"奖金: {platform.GetPrize(type, play)}");
             var plan = new ConfigurationStatus.SCPlan
             {
