@@ -75,6 +75,7 @@ namespace IntelligentPlanning
             };
             plan.Dictionary_0[platform.Expect] = new Dictionary<string, string> { { "1", get("numbers", "") } };
             plan.TimesDic["1"] = double.Parse(get("times", "1"));
+            platform.DoRefreshToken();
             var ok = platform.BetsMain(plan, ref hint);
             Console.WriteLine(hint);
             Console.WriteLine($"期号: {plan.BeginExpect}");
