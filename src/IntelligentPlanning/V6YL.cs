@@ -836,6 +836,12 @@ namespace IntelligentPlanning
                     WebLog.WebLogAgent.Error("投注报错: " + Class11.ptbase_0.Expect + " " + strReturn);
                     return false;
                 }
+                else if (result == null)
+                {
+                    pHint = "投注回应无法解析，结果未知，请至平台注单记录确认";
+                    WebLog.WebLogAgent.Error("投注报错: " + Class11.ptbase_0.Expect + " " + strReturn);
+                    return false;
+                }
                 else if (!result.message.Contains("下注成功"))
                 {
                     pHint = result.message;

@@ -521,7 +521,7 @@ namespace IntelligentPlanning.Utility
             string content = string.Empty;
             HttpHelper.GetResponse1(ref content, url, "GET", string.Empty, AppConfig.Platform.GetLine(), 10000, "UTF-8", true, "", false, null);
             V6CheckResult result = JsonConvert.DeserializeObject<V6CheckResult>(content);
-            if (!string.IsNullOrEmpty(result.x_data))
+            if (!string.IsNullOrEmpty(result?.x_data))
             {
                 IsEncrypt = true;
             }
@@ -535,7 +535,7 @@ namespace IntelligentPlanning.Utility
             {
                 return null;
             }
-            if (loginResult.code == "200" && loginResult.data.captcha)
+            if (loginResult?.code == "200" && loginResult.data.captcha)
             {
                 return new CaptchaConfig
                 {

@@ -121,6 +121,8 @@ namespace IntelligentPlanning.Tests
         {
             Connect();
             Assert.False(V6Helper.IsCaptcha());
+            Connect().Line += "/missing";
+            Assert.Null(V6Helper.GetCaptchaConfig());
             Connect(Tencent);
             var config = V6Helper.GetCaptchaConfig();
             Assert.Equal("tencent", config.Provider);
