@@ -7,7 +7,7 @@ namespace IntelligentPlanning
 
     public static class AppConfig
     {
-        public static PTBase Platform => Class11.ptbase_0;
+        public static PTBase Platform => GlobalState.Platform;
     }
 
     public static class AppStatus

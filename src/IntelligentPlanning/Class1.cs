@@ -41,7 +41,7 @@ namespace IntelligentPlanning
         // 号码中的注数
         public static int GetBetsCodeCount(List<string> pList, string pPlay, List<int> pRXWZ)
         {
-            var group = Class11.configurationStatus_0.Lottery.Group;
+            var group = GlobalState.Configuration.Lottery.Group;
             // 每项的号码：时时彩、快三为单个数字，11选5、PK10 以空格分隔的两位数
             var nums = pList.Select(t => group == ConfigurationStatus.LotteryGroup.GPSSC || group == ConfigurationStatus.LotteryGroup.GP3D
                 ? t.Where(char.IsDigit).Select(c => c.ToString()).ToList()

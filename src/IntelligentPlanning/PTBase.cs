@@ -34,7 +34,7 @@ namespace IntelligentPlanning
         {
             WebLog.WebLogAgent.Warn($"[重新登录] {pType} {reason}");
             var hint = "";
-            PTLoginStatus = WebLoginMain(Class11.scaccountData_0.PTID, Class11.scaccountData_0.PTPW, ref hint);
+            PTLoginStatus = WebLoginMain(GlobalState.Account.PTID, GlobalState.Account.PTPW, ref hint);
             if (!PTLoginStatus) WebLog.WebLogAgent.Warn("[重新登录] 失败: " + hint);
         }
 

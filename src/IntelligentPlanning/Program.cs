@@ -21,7 +21,7 @@ namespace IntelligentPlanning
                 return 1;
             }
             var type = (ConfigurationStatus.LotteryType)Enum.Parse(typeof(ConfigurationStatus.LotteryType), get("type", "V6HASHFFC"));
-            Class11.configurationStatus_0 = new ConfigurationStatus
+            GlobalState.Configuration = new ConfigurationStatus
             {
                 Lottery =
                 {
@@ -33,9 +33,9 @@ namespace IntelligentPlanning
             };
             AppStatus.BalanceType = get("currency", "0");
             var account = new ConfigurationStatus.SCAccountData { PTID = get("user", ""), PTPW = get("password", "") };
-            Class11.scaccountData_0 = account;
+            GlobalState.Account = account;
             var platform = new V6YL { Line = get("line", "").TrimEnd('/'), Expect = get("expect", "") };
-            Class11.ptbase_0 = platform;
+            GlobalState.Platform = platform;
 
             try
             {

@@ -70,19 +70,19 @@ namespace IntelligentPlanning
         public override string GetIndexCode(ConfigurationStatus.LotteryType pType)
         {
             var apiLine = "lottery_log";
-            if (Class11.configurationStatus_0.Lottery.Name.Contains("以太坊极速彩"))
+            if (GlobalState.Configuration.Lottery.Name.Contains("以太坊极速彩"))
             {
                 apiLine = "eth_block_log";
             }
-            else if (Class11.configurationStatus_0.Lottery.Name.Contains("以太"))
+            else if (GlobalState.Configuration.Lottery.Name.Contains("以太"))
             {
                 apiLine = "eth_lottery_log";
             }
-            else if (Class11.configurationStatus_0.Lottery.Name.Contains("币安"))
+            else if (GlobalState.Configuration.Lottery.Name.Contains("币安"))
             {
                 apiLine = "bsc_lottery_log";
             }
-            else if (Class11.configurationStatus_0.Lottery.Name.Contains("台湾5分彩") || Class11.configurationStatus_0.Lottery.Name.Contains("台湾PK10"))
+            else if (GlobalState.Configuration.Lottery.Name.Contains("台湾5分彩") || GlobalState.Configuration.Lottery.Name.Contains("台湾PK10"))
             {
                 apiLine = "tw_lottery_log";
             }
@@ -116,8 +116,8 @@ namespace IntelligentPlanning
                     apiLine += "503";
                     break;
                 default:
-                    var openInterval = Class11.configurationStatus_0.Lottery.OpenInterval;
-                    if (Class11.configurationStatus_0.Lottery.Name.Contains("波场"))
+                    var openInterval = GlobalState.Configuration.Lottery.OpenInterval;
+                    if (GlobalState.Configuration.Lottery.Name.Contains("波场"))
                     {
                         if (openInterval == 0.5)
                         {
@@ -136,7 +136,7 @@ namespace IntelligentPlanning
                             apiLine += "503";
                         }
                     }
-                    else if (Class11.configurationStatus_0.Lottery.Name.Contains("以太") || Class11.configurationStatus_0.Lottery.Name.Contains("币安"))
+                    else if (GlobalState.Configuration.Lottery.Name.Contains("以太") || GlobalState.Configuration.Lottery.Name.Contains("币安"))
                     {
                         if (openInterval == 3)
                         {
@@ -314,7 +314,7 @@ namespace IntelligentPlanning
         {
             try
             {
-                var v6 = Class11.ptbase_0 as V6YL;   // 用執行期實際型別
+                var v6 = GlobalState.Platform as V6YL;   // 用執行期實際型別
                 if (v6 == null || !v6.PTLoginStatus) return;
                 v6.TryRefreshToken("定时");
             }
@@ -466,7 +466,7 @@ namespace IntelligentPlanning
                         balance = memInfo.account.balance_cny;
                         break;
                 }
-                Class11.scaccountData_0.BankBalance = (double)balance;
+                GlobalState.Account.BankBalance = (double)balance;
             }
             catch { }
         }
@@ -475,7 +475,7 @@ namespace IntelligentPlanning
         {
             try
             {
-                var key = $"{Class11.scaccountData_0.PTID}_{pType}_{playName}";
+                var key = $"{GlobalState.Account.PTID}_{pType}_{playName}";
 
                 if (PrizeStorage.TryGetValue(key, out var prize))
                 {
@@ -598,7 +598,7 @@ namespace IntelligentPlanning
         private string GetMixPrize(ConfigurationStatus.LotteryType pType, string playName, string prize)
         {
             var ret = string.Empty;
-            if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
+            if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
             {
                 if (playName.Contains("龙虎") && !playName.Contains("新"))
                 {
@@ -646,7 +646,7 @@ namespace IntelligentPlanning
         {
             try
             {
-                var ns = Class11.configurationStatus_0.Lottery.OpenInterval;
+                var ns = GlobalState.Configuration.Lottery.OpenInterval;
                 return ns <= 0.5 ? 8000 : 20000;
             }
             catch
@@ -675,7 +675,7 @@ namespace IntelligentPlanning
         {
             if (!UseBetContentEnc || string.IsNullOrEmpty(plainContent) || plainContent.Length <= 500) return null;   // 500 字以下維持明文
             string group;
-            switch (Class11.configurationStatus_0.Lottery.Group)
+            switch (GlobalState.Configuration.Lottery.Group)
             {
                 case ConfigurationStatus.LotteryGroup.GPSSC: group = "SSC"; break;
                 case ConfigurationStatus.LotteryGroup.GP11X5: group = "11X5"; break;
@@ -747,7 +747,7 @@ namespace IntelligentPlanning
                             var unit_money = GetUnitMoney(s.UnitType);
                             var betMoney = times * code_nums * unit_money;
                             var solo_times = 0;
-                            var key = $"{Class11.scaccountData_0.PTID}_{s.Type}_{s.Play}";
+                            var key = $"{GlobalState.Account.PTID}_{s.Type}_{s.Play}";
                             SoloDic.TryGetValue(key, out solo_times);
                             var solo = false;
                             if (solo_times > 0 && code_nums <= solo_times)
@@ -756,7 +756,7 @@ namespace IntelligentPlanning
                             }
                             var nlist = GetNumberList1(code, s.Play);
                             var rawContent = nlist;   // 未加位置前綴的號碼
-                            if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC && s.Play.Contains("任")
+                            if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC && s.Play.Contains("任")
                                 && !(s.Play.Contains("直选复式") || s.Play.Contains("直选复式")))
                             {
                                 nlist = GetRXWZString(s.RXWZ) + "|" + nlist;
@@ -805,12 +805,12 @@ namespace IntelligentPlanning
                     bet_multiple = new List<V6BetMultiple>()
                 };
                 var version = HttpHelper.GetResponse1WithDeadline(ref strReturn, url, "POST",
-                    V6Helper.EncodeData(postData.ToJson()), url, Class11.int_7, BetDeadlineMs(), true);
+                    V6Helper.EncodeData(postData.ToJson()), url, GlobalState.BetTimeout, BetDeadlineMs(), true);
                 if (version == HttpStatusCode.RequestTimeout)
                 {
                     // 逾時視同「結果未知」, 不重試(平台可能已受理)
                     pHint = BetTimeoutHint();
-                    WebLog.WebLogAgent.Error("投注报错: " + Class11.ptbase_0.Expect + " " + pHint);
+                    WebLog.WebLogAgent.Error("投注报错: " + GlobalState.Platform.Expect + " " + pHint);
                     return false;
                 }
                 V6BetResult result = null;
@@ -822,7 +822,7 @@ namespace IntelligentPlanning
 
                 if (version == HttpStatusCode.Unauthorized)
                 {
-                    AgainLoginMain(Class11.configurationStatus_0.Lottery.Type, strReturn);
+                    AgainLoginMain(GlobalState.Configuration.Lottery.Type, strReturn);
                     return false;
                 }
                 else if (version != HttpStatusCode.OK)
@@ -833,13 +833,13 @@ namespace IntelligentPlanning
                         msg = result.message;
                     }
                     pHint = msg;
-                    WebLog.WebLogAgent.Error("投注报错: " + Class11.ptbase_0.Expect + " " + strReturn);
+                    WebLog.WebLogAgent.Error("投注报错: " + GlobalState.Platform.Expect + " " + strReturn);
                     return false;
                 }
                 else if (result == null)
                 {
                     pHint = "投注回应无法解析，结果未知，请至平台注单记录确认";
-                    WebLog.WebLogAgent.Error("投注报错: " + Class11.ptbase_0.Expect + " " + strReturn);
+                    WebLog.WebLogAgent.Error("投注报错: " + GlobalState.Platform.Expect + " " + strReturn);
                     return false;
                 }
                 else if (!result.message.Contains("下注成功"))
@@ -891,7 +891,7 @@ namespace IntelligentPlanning
         public override string GetNumberList1(List<string> pNumberList, string playName, List<int> pRXWZ = null)
         {
             var strReturn = "";
-            if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
+            if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
             {
                 if (Class1.smethod_258(playName))
                 {
@@ -933,7 +933,7 @@ namespace IntelligentPlanning
                     strReturn = string.Join(",", pNumberList.ToArray());
                 }
             }
-            else if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5)
+            else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5)
             {
                 if (Class1.smethod_259(playName))
                 {
@@ -945,7 +945,7 @@ namespace IntelligentPlanning
                     strReturn = string.Join(",", pNumberList.ToArray());
                 }
             }
-            else if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
+            else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
             {
                 if (Class1.smethod_259(playName))
                 {
@@ -963,7 +963,7 @@ namespace IntelligentPlanning
                     strReturn = string.Join(",", works.ToArray());
                 }
             }
-            else if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GP3D)
+            else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP3D)
             {
                 strReturn = string.Join(",", pNumberList.ToArray());
             }
@@ -973,7 +973,7 @@ namespace IntelligentPlanning
         public override string GetPlayMethodID(ConfigurationStatus.LotteryType pType, string playName)
         {
             var ret = "";
-            if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
+            if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
             {
                 switch (playName)
                 {
@@ -1266,7 +1266,7 @@ namespace IntelligentPlanning
                     ret = "13";
                 }
             }
-            else if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5)
+            else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5)
             {
                 switch (playName)
                 {
@@ -1316,7 +1316,7 @@ namespace IntelligentPlanning
                         break;
                 }
             }
-            else if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
+            else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
             {
                 switch (playName)
                 {
@@ -1352,7 +1352,7 @@ namespace IntelligentPlanning
                         break;
                 }
             }
-            else if (Class11.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GP3D)
+            else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP3D)
             {
                 switch (playName)
                 {
@@ -1384,7 +1384,7 @@ namespace IntelligentPlanning
 
         public override string GetBetsLotteryID(ConfigurationStatus.LotteryType pType)
         {
-            var name = Class11.configurationStatus_0.Lottery.Name;
+            var name = GlobalState.Configuration.Lottery.Name;
             if (LotteryNameMapping.TryGetValue(name, out var gameName))
             {
                 if (V6LotteryMapping != null) return V6LotteryMapping[gameName];
@@ -1394,7 +1394,7 @@ namespace IntelligentPlanning
                 if (V6LotteryMapping != null) return V6LotteryMapping[name];
             }
 
-            if (Class11.scaccountData_0.Configuration.LotteryPlatformMapping.TryGetValue(pType.ToString(), out var game_id))
+            if (GlobalState.Account.Configuration.LotteryPlatformMapping.TryGetValue(pType.ToString(), out var game_id))
             {
                 return game_id;
             }

@@ -13,7 +13,7 @@ namespace IntelligentPlanning.Tests
     {
         internal static V6YL Use(LotteryGroup group, string name = "哈希一分彩", double interval = 1)
         {
-            Class11.configurationStatus_0 = new ConfigurationStatus { Lottery = { Name = name, Group = group, OpenInterval = interval } };
+            GlobalState.Configuration = new ConfigurationStatus { Lottery = { Name = name, Group = group, OpenInterval = interval } };
             return new V6YL { Line = "http://platform" };
         }
 

@@ -26,24 +26,24 @@ namespace IntelligentPlanning.Tests
             V6Helper.IsEncrypt = false;
             AppStatus.BalanceType = "0";
             AppStatus.V8CaptchaReturn = null;
-            Class11.configurationStatus_0 = new ConfigurationStatus { Lottery = { Name = lottery, Group = group } };
-            Class11.scaccountData_0 = new SCAccountData { PTID = user, PTPW = "secret" };
+            GlobalState.Configuration = new ConfigurationStatus { Lottery = { Name = lottery, Group = group } };
+            GlobalState.Account = new SCAccountData { PTID = user, PTPW = "secret" };
             var v6 = new V6YL { Line = _platform.Start(options) };
-            Class11.ptbase_0 = v6;
+            GlobalState.Platform = v6;
             return v6;
         }
 
         private static string Login(V6YL v6, string password = "secret")
         {
             var hint = "";
-            v6.PTLoginStatus = v6.WebLoginMain(Class11.scaccountData_0.PTID, password, ref hint);
+            v6.PTLoginStatus = v6.WebLoginMain(GlobalState.Account.PTID, password, ref hint);
             return v6.PTLoginStatus ? "ok" : hint;
         }
 
         private static double Balance(V6YL v6)
         {
-            v6.GetAccountsMem(LotteryType.V6HASHFFC, Class11.scaccountData_0);
-            return Class11.scaccountData_0.BankBalance;
+            v6.GetAccountsMem(LotteryType.V6HASHFFC, GlobalState.Account);
+            return GlobalState.Account.BankBalance;
         }
 
         private static SCPlan Plan(string play, string numbers, double times = 1, string expect = "19990101-0001")
