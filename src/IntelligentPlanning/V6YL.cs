@@ -222,7 +222,7 @@ namespace IntelligentPlanning
 
                 if (res.code == "40045")
                 {
-                    var code = Class1.smethod_57("请输入谷歌验证码", "", "", false, "", false);
+                    var code = CommonHelper.InputBox("请输入谷歌验证码", "", "", false, "", false);
                     var login2 = new V6LoginInput
                     {
                         google_code = code,
@@ -742,7 +742,7 @@ namespace IntelligentPlanning
                             }
                             var method_id = GetPlayMethodID(s.Type, s.Play);
                             var code = s.GetPTNumberList(content[s2]);
-                            var code_nums = Class1.GetBetsCodeCount(s.GetPTNumberList(content[s2]), s.Play, s.RXWZ);
+                            var code_nums = CommonHelper.GetBetsCodeCount(s.GetPTNumberList(content[s2]), s.Play, s.RXWZ);
                             var times = (decimal)s.AutoTimes(s2, true);
                             var unit_money = GetUnitMoney(s.UnitType);
                             var betMoney = times * code_nums * unit_money;
@@ -893,7 +893,7 @@ namespace IntelligentPlanning
             var strReturn = "";
             if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
             {
-                if (Class1.smethod_258(playName))
+                if (CommonHelper.IsSingleBetPlay(playName))
                 {
                     var list = new List<string>();
                     for (var i = 0; i < pNumberList.Count; ++i)
@@ -902,7 +902,7 @@ namespace IntelligentPlanning
                         item = string.Join("", item.ToCharArray().Select(t => t.ToString()).ToArray());
                         list.Add(item);
                     }
-                    strReturn = Class1.smethod_95(list, ",");
+                    strReturn = CommonHelper.Join(list, ",");
                     strReturn = strReturn.Replace("*", "");
                 }
                 else if (playName.Contains("定位胆"))
@@ -935,24 +935,24 @@ namespace IntelligentPlanning
             }
             else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5)
             {
-                if (Class1.smethod_259(playName))
+                if (CommonHelper.IsCompoundPlay(playName))
                 {
                     var works = pNumberList.Select(t => t.Replace(" ", ""));
                     strReturn = string.Join(",", works.ToArray());
                 }
-                else if (Class1.smethod_258(playName))
+                else if (CommonHelper.IsSingleBetPlay(playName))
                 {
                     strReturn = string.Join(",", pNumberList.ToArray());
                 }
             }
             else if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
             {
-                if (Class1.smethod_259(playName))
+                if (CommonHelper.IsCompoundPlay(playName))
                 {
                     var works = pNumberList.Select(t => t.Replace(" ", ""));
                     strReturn = string.Join(",", works.ToArray());
                 }
-                else if (Class1.smethod_258(playName))
+                else if (CommonHelper.IsSingleBetPlay(playName))
                 {
                     var works = pNumberList.Select(t => t.Replace(" ", ""));
                     strReturn = string.Join(",", works.ToArray());

@@ -21,7 +21,7 @@ namespace IntelligentPlanning.Tests
         private static int Count(LotteryGroup group, string play, string numbers, params int[] rxwz)
         {
             Use(group);
-            return Class1.GetBetsCodeCount(new SCPlan().GetPTNumberList(numbers), play, rxwz.ToList());
+            return CommonHelper.GetBetsCodeCount(new SCPlan().GetPTNumberList(numbers), play, rxwz.ToList());
         }
 
         [Fact]

@@ -5,10 +5,10 @@ using System.Windows.Forms;
 
 namespace IntelligentPlanning
 {
-    public static class Class1
+    public static class CommonHelper
     {
         // 模态输入框，返回输入的文字（取消时为 ""）
-        public static string smethod_57(string pPrompt, string pTitle, string pDefault, bool pPassword, string pOKText, bool pTopMost)
+        public static string InputBox(string pPrompt, string pTitle, string pDefault, bool pPassword, string pOKText, bool pTopMost)
         {
             using (var form = new Form { Text = pTitle, Width = 320, Height = 150, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterScreen, TopMost = pTopMost })
             {
@@ -21,19 +21,19 @@ namespace IntelligentPlanning
             }
         }
 
-        public static string smethod_95(List<string> pList, string pSeparator)
+        public static string Join(List<string> pList, string pSeparator)
         {
             return string.Join(pSeparator, pList.ToArray());
         }
 
         // 逐注输入的玩法（单式、混合组选）
-        public static bool smethod_258(string pPlay)
+        public static bool IsSingleBetPlay(string pPlay)
         {
             return pPlay.Contains("单式") || pPlay.Contains("混合组选");
         }
 
         // 按位或从号码集合选号的玩法（复式、定位胆）
-        public static bool smethod_259(string pPlay)
+        public static bool IsCompoundPlay(string pPlay)
         {
             return pPlay.Contains("复式") || pPlay.Contains("定位胆");
         }
