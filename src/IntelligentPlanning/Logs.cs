@@ -5,10 +5,10 @@ using System.Windows.Forms;
 
 namespace IntelligentPlanning
 {
-    public static class Class10
+    public static class ErrorLog
     {
         // 错误日志
-        public static void smethod_6(string pText, string pTitle)
+        public static void Write(string pText, string pTitle)
         {
             WebLog.WebLogAgent.Write("ErrorLog.txt", pTitle + pText);
         }

@@ -857,7 +857,7 @@ namespace IntelligentPlanning
             }
             catch (Exception ex)
             {
-                Class10.smethod_6(ex.ToString(), "");
+                ErrorLog.Write(ex.ToString(), "");
                 WebLog.WebLogAgent.Error("投注报错: " + ex.Message + " " + ex.StackTrace);
                 pHint = ex.Message;
                 return false;
