@@ -62,13 +62,13 @@ namespace IntelligentPlanning
             public bool IsMNBets;   // 模拟投注，不送出
             public string BeginExpect;
             public string EndExpect;
-            public Dictionary<string, Dictionary<string, string>> Dictionary_0 = new Dictionary<string, Dictionary<string, string>>();   // 期号 → (号码组 → 号码)
+            public Dictionary<string, Dictionary<string, string>> NumberDic = new Dictionary<string, Dictionary<string, string>>();   // 期号 → (号码组 → 号码)
             public Dictionary<string, double> TimesDic = new Dictionary<string, double>();   // 号码组 → 倍数
 
             // 该组没有号码可投
-            public bool method_0(string pGroup, bool pIsBets)
+            public bool IsNumberEmpty(string pGroup, bool pIsBets)
             {
-                return Dictionary_0.Values.All(t => !t.TryGetValue(pGroup, out var numbers) || numbers.Replace(",", "").Trim() == "");
+                return NumberDic.Values.All(t => !t.TryGetValue(pGroup, out var numbers) || numbers.Replace(",", "").Trim() == "");
             }
 
             // 按逗号拆分，保留空项（按位玩法需要）

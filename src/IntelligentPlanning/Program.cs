@@ -73,7 +73,7 @@ namespace IntelligentPlanning
                 BeginExpect = platform.Expect,
                 EndExpect = platform.Expect
             };
-            plan.Dictionary_0[platform.Expect] = new Dictionary<string, string> { { "1", get("numbers", "") } };
+            plan.NumberDic[platform.Expect] = new Dictionary<string, string> { { "1", get("numbers", "") } };
             plan.TimesDic["1"] = double.Parse(get("times", "1"));
             platform.DoRefreshToken();
             var ok = platform.BetsMain(plan, ref hint);

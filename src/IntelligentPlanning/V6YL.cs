@@ -730,13 +730,13 @@ namespace IntelligentPlanning
 
                     url_lottery_id = GetBetsLotteryID(s.Type);
 
-                    var dic = s.Dictionary_0;
+                    var dic = s.NumberDic;
                     foreach (var k in dic.Keys)
                     {
                         var content = dic[k];
                         foreach (var s2 in content.Keys)
                         {
-                            if (s.method_0(s2, true))
+                            if (s.IsNumberEmpty(s2, true))
                             {
                                 continue;
                             }

@@ -49,7 +49,7 @@ namespace IntelligentPlanning.Tests
         private static SCPlan Plan(string play, string numbers, double times = 1, string expect = "19990101-0001")
         {
             var plan = new SCPlan { FNName = "测试", Type = LotteryType.V6HASHFFC, Play = play, BeginExpect = expect, EndExpect = expect };
-            plan.Dictionary_0[expect] = new Dictionary<string, string> { { "1", numbers } };
+            plan.NumberDic[expect] = new Dictionary<string, string> { { "1", numbers } };
             plan.TimesDic["1"] = times;
             return plan;
         }
