@@ -172,10 +172,9 @@ namespace IntelligentPlanning
                 {
                     var strCheck = "";
                     var loginRoute = new Uri(GetLine());
-                    string host = loginRoute.Host;
                     string checkUrl = $"{GetLine()}/api/sites/info/{loginRoute.Host}";
 
-                    HttpStatusCode httpStatusCode = HttpHelper.GetResponse1(ref strCheck, checkUrl, "GET", "", GetLine());
+                    HttpHelper.GetResponse1(ref strCheck, checkUrl, "GET", "", GetLine());
                     var checkResult = JsonConvert.DeserializeObject<V6CheckResult>(strCheck);
                     if (!string.IsNullOrEmpty(checkResult.x_data))
                     {
@@ -207,7 +206,7 @@ namespace IntelligentPlanning
                 }
                 var indexLine = "";
                 var url = GetLoginLine();
-                var version = HttpHelper.GetResponse1(ref strReturn, url, "POST", V6Helper.EncodeData(login.ToJson()), indexLine);
+                var statusCode = HttpHelper.GetResponse1(ref strReturn, url, "POST", V6Helper.EncodeData(login.ToJson()), indexLine);
                 V6LoginResult res;
                 try
                 {
@@ -239,7 +238,7 @@ namespace IntelligentPlanning
                         login2.ticket = login.ticket;
                         login2.rand_str = login.rand_str;
                     }
-                    version = HttpHelper.GetResponse1(ref strReturn, url, "POST", V6Helper.EncodeData(login2.ToJson()), indexLine);
+                    statusCode = HttpHelper.GetResponse1(ref strReturn, url, "POST", V6Helper.EncodeData(login2.ToJson()), indexLine);
                 }
                 else if (res.code == "40091")
                 {
@@ -261,7 +260,7 @@ namespace IntelligentPlanning
                     pHint = "40091";
                     return false;
                 }
-                else if (version != HttpStatusCode.OK)
+                else if (statusCode != HttpStatusCode.OK)
                 {
                     var msg = "登录失败";
                     if (res != null)
@@ -448,10 +447,10 @@ namespace IntelligentPlanning
         {
             try
             {
-                var indexLine = GetAccountsMemLine(pType);
+                var url = GetAccountsMemLine(pType);
                 var urlReferrerStr = GetIndexLine();
                 var strReturn = "";
-                var version = HttpHelper.GetResponse1(ref strReturn, indexLine, "GET", string.Empty, urlReferrerStr);
+                HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
                 var memInfo = V6Helper.DecodeResult<V6MemberInfo>(strReturn);
                 decimal balance = 0;
                 switch (AppStatus.BalanceType)
@@ -485,32 +484,32 @@ namespace IntelligentPlanning
                 var strReturn = string.Empty;
                 var url = $"{GetLine()}/api/games/new_lott?limit=299&page=1";
                 var urlReferrerStr = GetIndexLine();
-                var version = HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
+                HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
                 var lotteryList = V6Helper.DecodeResult<V6NewLottery>(strReturn);
                 var lotteryListOriginalData = strReturn;
                 V6LotteryMapping = V6LotteryMapping ?? lotteryList.data.ToDictionary(t => t.name, l => l.id);
-                var indexLine = GetBetsLotteryID(pType);
+                var lotteryId = GetBetsLotteryID(pType);
 
-                var game = lotteryList.data.FirstOrDefault(t => t.id.Equals(indexLine));
+                var game = lotteryList.data.FirstOrDefault(t => t.id.Equals(lotteryId));
 
                 url = $"{GetLine()}/api/agents/i/real/rate";
-                version = HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
+                HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
                 var rateInfo = V6Helper.DecodeResult<V6RateResult>(strReturn);
 
                 Prize = (new decimal(2000) * (new decimal(0.98) - game.pump_rate) - (1960 - (rateInfo?.data.lott_odds ?? 0))).ToString();
 
                 url = $"{GetLine()}/api/games/rules";
-                version = HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
+                HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
                 var config = V6Helper.DecodeResult<V6Rules>(strReturn);
                 DumpRulesOnce(config, strReturn, lotteryListOriginalData);
 
-                var gameId = GetPlayMethodID(pType, playName);
+                var ruleId = GetPlayMethodID(pType, playName);
 
                 foreach (var ruleData in config.data)
                 {
                     foreach (var te in ruleData.team)
                     {
-                        var rule = te.rule.FirstOrDefault(t => t.id.Equals(gameId));
+                        var rule = te.rule.FirstOrDefault(t => t.id.Equals(ruleId));
                         if (rule == null)
                         {
                             continue;
@@ -717,7 +716,6 @@ namespace IntelligentPlanning
             {
                 var plan = planList[0];
                 var url = GetBetsLine(plan.Type);
-                var urlReferrerStr = url;
                 var strReturn = "";
                 var url_lottery_id = string.Empty;
 
@@ -804,9 +802,9 @@ namespace IntelligentPlanning
                     bet_contents = bet_contents,
                     bet_multiple = new List<V6BetMultiple>()
                 };
-                var version = HttpHelper.GetResponse1WithDeadline(ref strReturn, url, "POST",
+                var statusCode = HttpHelper.GetResponse1WithDeadline(ref strReturn, url, "POST",
                     V6Helper.EncodeData(postData.ToJson()), url, GlobalState.BetTimeout, BetDeadlineMs(), true);
-                if (version == HttpStatusCode.RequestTimeout)
+                if (statusCode == HttpStatusCode.RequestTimeout)
                 {
                     // 逾時視同「結果未知」, 不重試(平台可能已受理)
                     pHint = BetTimeoutHint();
@@ -820,12 +818,12 @@ namespace IntelligentPlanning
                 }
                 catch (Exception) { }
 
-                if (version == HttpStatusCode.Unauthorized)
+                if (statusCode == HttpStatusCode.Unauthorized)
                 {
                     AgainLoginMain(GlobalState.Configuration.Lottery.Type, strReturn);
                     return false;
                 }
-                else if (version != HttpStatusCode.OK)
+                else if (statusCode != HttpStatusCode.OK)
                 {
                     var msg = "";
                     if (result != null)
