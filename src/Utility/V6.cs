@@ -506,8 +506,7 @@ namespace IntelligentPlanning.Utility
             string year = DateTime.Now.Year.ToString();
             int idx = expect.IndexOf(year);                                                 //不包含当前年份：原样返回
             if (idx < 0) return expect;
-            string formatted = idx >= 0 ? expect.Substring(idx) : string.Empty;//从年份位置截取
-            return formatted;
+            return expect.Substring(idx);                                                   //从年份位置截取
         }
 
         /// <summary>
