@@ -154,12 +154,11 @@ namespace IntelligentPlanning
 
         public override Dictionary<string, string> GetBalanceTypeDic()
         {
-            var dic = new Dictionary<string, string>() {
+            return new Dictionary<string, string>() {
                     { "0", "USDT" },
                     { "1", "TRX" },
                     { "3", "CNY" }
             };
-            return dic;
         }
 
         public override bool WebLoginMain(string pID, string pW, ref string pHint)
@@ -496,7 +495,7 @@ namespace IntelligentPlanning
                 HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
                 var rateInfo = V6Helper.DecodeResult<V6RateResult>(strReturn);
 
-                Prize = (new decimal(2000) * (new decimal(0.98) - game.pump_rate) - (1960 - (rateInfo?.data.lott_odds ?? 0))).ToString();
+                Prize = (2000m * (0.98m - game.pump_rate) - (1960 - (rateInfo?.data.lott_odds ?? 0))).ToString();
 
                 url = $"{GetLine()}/api/games/rules";
                 HttpHelper.GetResponse1(ref strReturn, url, "GET", string.Empty, urlReferrerStr);
@@ -531,7 +530,7 @@ namespace IntelligentPlanning
                             {
                                 if (rule.allow_extra_pump)
                                 {
-                                    Prize = (new decimal(2000) * (new decimal(0.98) - game.pump_rate - rule.extra_pump_rate) - (1960 - rateInfo.data.lott_odds)).ToString();
+                                    Prize = (2000m * (0.98m - game.pump_rate - rule.extra_pump_rate) - (1960 - rateInfo.data.lott_odds)).ToString();
                                 }
                                 var pr = decimal.Parse(Prize) * (decimal.Parse(o) / 2000);
                                 prizes.Add(pr.ToString());
@@ -546,7 +545,7 @@ namespace IntelligentPlanning
                         {
                             if (rule.allow_extra_pump)
                             {
-                                Prize = (new decimal(2000) * (new decimal(0.98) - game.pump_rate - rule.extra_pump_rate) - (1960 - rateInfo.data.lott_odds)).ToString();
+                                Prize = (2000m * (0.98m - game.pump_rate - rule.extra_pump_rate) - (1960 - rateInfo.data.lott_odds)).ToString();
                             }
                             var pr = decimal.Parse(Prize) * (decimal.Parse(rule.odds) / 2000);
                             PrizeStorage.TryAdd(key, pr.ToString());
@@ -596,7 +595,6 @@ namespace IntelligentPlanning
 
         private string GetMixPrize(ConfigurationStatus.LotteryType pType, string playName, string prize)
         {
-            var ret = string.Empty;
             if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC)
             {
                 if (playName.Contains("龙虎") && !playName.Contains("新"))
@@ -645,8 +643,8 @@ namespace IntelligentPlanning
         {
             try
             {
-                var ns = GlobalState.Configuration.Lottery.OpenInterval;
-                return ns <= 0.5 ? 8000 : 20000;
+                var openInterval = GlobalState.Configuration.Lottery.OpenInterval;
+                return openInterval <= 0.5 ? 8000 : 20000;
             }
             catch
             {
@@ -672,7 +670,7 @@ namespace IntelligentPlanning
         // 建立壓縮單; 不符條件、編碼失敗或自我驗證不符時一律回 null → 呼叫端以明文送出。
         protected Models.V6YL.V6BetContentEnc TryBuildBetContentEnc(ConfigurationStatus.SCPlan plan, string rawContent, string plainContent, int betCount)
         {
-            if (!UseBetContentEnc || string.IsNullOrEmpty(plainContent) || plainContent.Length <= 500) return null;   // 500 字以下維持明文
+            if (!UseBetContentEnc || string.IsNullOrEmpty(plainContent) || plainContent.Length <= Utility.V6BetContentEncoder.PlainThreshold) return null;   // 500 字以下維持明文
             string group;
             switch (GlobalState.Configuration.Lottery.Group)
             {
@@ -740,7 +738,7 @@ namespace IntelligentPlanning
                             }
                             var method_id = GetPlayMethodID(s.Type, s.Play);
                             var code = s.GetPTNumberList(content[s2]);
-                            var code_nums = CommonHelper.GetBetsCodeCount(s.GetPTNumberList(content[s2]), s.Play, s.RXWZ);
+                            var code_nums = CommonHelper.GetBetsCodeCount(code, s.Play, s.RXWZ);
                             var times = (decimal)s.AutoTimes(s2, true);
                             var unit_money = GetUnitMoney(s.UnitType);
                             var betMoney = times * code_nums * unit_money;
@@ -755,7 +753,7 @@ namespace IntelligentPlanning
                             var nlist = GetNumberList1(code, s.Play);
                             var rawContent = nlist;   // 未加位置前綴的號碼
                             if (GlobalState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPSSC && s.Play.Contains("任")
-                                && !(s.Play.Contains("直选复式") || s.Play.Contains("直选复式")))
+                                && !s.Play.Contains("直选复式"))
                             {
                                 nlist = GetRXWZString(s.RXWZ) + "|" + nlist;
                             }
@@ -1392,14 +1390,8 @@ namespace IntelligentPlanning
                 if (V6LotteryMapping != null) return V6LotteryMapping[name];
             }
 
-            if (GlobalState.Account.Configuration.LotteryPlatformMapping.TryGetValue(pType.ToString(), out var game_id))
-            {
-                return game_id;
-            }
-            else
-            {
-                return game_id;
-            }
+            GlobalState.Account.Configuration.LotteryPlatformMapping.TryGetValue(pType.ToString(), out var game_id);
+            return game_id;
         }
 
         public override string GetBetRecordLine(ConfigurationStatus.LotteryType pType)
